@@ -1,0 +1,11 @@
+namespace GalvaTor.News
+{
+    /// <summary>
+    /// Numbering starts at 1, so a zero value matches no type.
+    /// </summary>
+    public enum NewsType
+    {
+        IMAGE = 1,
+        TEXT,
+    }
+}
