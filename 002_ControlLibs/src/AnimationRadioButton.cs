@@ -188,6 +188,7 @@ namespace ControlLibs {
         }
 
         private void ChangeCheckedLayout() {
+            StopStateAnimation();
             if (this.translateContainer != null) {
                 // The checked position is set directly, with no animation.
                 this.translateContainer.X = -this.ActualWidth;
@@ -195,15 +196,30 @@ namespace ControlLibs {
         }
 
         private void ChangeUncheckedLayout() {
+            StopStateAnimation();
             if (this.translateContainer != null) {
                 this.translateContainer.X = 0;
             }
         }
 
         private void StartToCheckedStateAnimation() {
+            if (sbChecked != null) {
+                sbChecked.Begin(this, true);
+            }
         }
 
         private void StartToUncheckedStateAnimation() {
+            if (sbUnchecked != null) {
+                sbUnchecked.Begin(this, true);
+            }
+        }
+
+        private void StopStateAnimation() {
+            // A hover slide holds its end value, which would hide the position set directly here.
+            if (sbChecked != null) {
+                sbChecked.Remove(this);
+                sbUnchecked.Remove(this);
+            }
         }
     }
 }

@@ -1,6 +1,4 @@
-using GalvaTor.PopDialogs;
 using GalvaTor.Resource;
-using GalvaTor.User;
 using GalvaTor.Utils;
 using System;
 

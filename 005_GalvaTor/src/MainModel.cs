@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using GalvaTor.Main;
 using GalvaTor.News;
-using GalvaTor.PopDialogs;
 using GalvaTor.Resource;
 using GalvaTor.SpeedEngine;
 using GalvaTor.Utils;

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.PopDialogs;
 using GalvaTor.Resource;
 using GalvaTor.Utils;
 using System;

@@ -192,7 +192,7 @@ namespace GalvaTor
             }
         }
 
-        public static void SaveParamsToLocal(EParams[] keys)
+        public static void SaveParamsToLocal(params EParams[] keys)
         {
             foreach (var cKey in keys)
             {

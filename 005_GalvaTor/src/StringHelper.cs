@@ -3,7 +3,7 @@ using System.Text;
 
 namespace GalvaTor
 {
- public  class StringHelper
+ public static class StringHelper
     {
         private static string[] RndEncryptTable = new string[] { "MA", "cQ", "cw", "Yw", "Zg", "dA", "aA", "bQ", "aw", "bw", "Ow" };
         private static string[] RndDecryptTable = new string[] { "MA", "cQ", "cw" };
@@ -115,7 +115,7 @@ namespace GalvaTor
             }
         }
 
-        public static string Decrypt(string Buffer)
+        public static string Decrypt(this string Buffer)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace GalvaTor.Areaisp
                     // and skips straight to the local load.
                     if (!String.Equals(md5, result["data"]["sha1"].ToString(), StringComparison.CurrentCultureIgnoreCase))
                     {
-                        var success = GalvaTor.DownloadFile(result["data"]["file"].ToString(), Environment.CurrentDirectory + "\\Data\\l3_area_isp.data", result["data"]["sha1"].ToString());
+                        var success = WebService.DownloadFile(result["data"]["file"].ToString(), Environment.CurrentDirectory + "\\Data\\l3_area_isp.data", result["data"]["sha1"].ToString());
                         if (!success)
                         {                            
                             LOG.ERROR(String.Format("文件下载失败 !!!"));

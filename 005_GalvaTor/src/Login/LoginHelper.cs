@@ -1,6 +1,6 @@
 using GalvaTor.Log;
 using GalvaTor.Web;
-using GalvaTor.Web.WebSetting;
+using static GalvaTor.Web.WebSetting;
 using Newtonsoft.Json.Linq;
 using System;
 

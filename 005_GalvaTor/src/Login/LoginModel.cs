@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using GalvaTor.Service;
-using GalvaTor.Util;
 using System.Windows.Controls;
 
 namespace GalvaTor.Login
@@ -120,8 +119,8 @@ namespace GalvaTor.Login
                 {
                     // Matches on country name or "+code"; a null FCCList or a failing match is
                     // caught, leaving a partial or empty list.
-                    if (Util.StringHelper.NoLinkSubString(Item.Country, SearchText, true)
-                        || Util.StringHelper.NoLinkSubString(Item.ShowCode, SearchText, true)
+                    if (StringHelper.NoLinkSubString(Item.Country, SearchText, true)
+                        || StringHelper.NoLinkSubString(Item.ShowCode, SearchText, true)
                         )
                     {
                         SourceList.Add(Item);

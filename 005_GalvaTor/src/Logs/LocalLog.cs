@@ -32,7 +32,7 @@ namespace GalvaTor.Logs
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.Append(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss "));
             stringBuilder.Append(logContent + " ");
-            String encryptString = Helper.StringHelper.Encrypt(stringBuilder.ToString());
+            String encryptString = StringHelper.Encrypt(stringBuilder.ToString());
             stringBuilder.Clear();
             stringBuilder.Append(encryptString);
             _StreamWriter.WriteLine(stringBuilder);

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.Helper;
 using GalvaTor.Logs;
 using GalvaTor.MessageBox;
 using Newtonsoft.Json;

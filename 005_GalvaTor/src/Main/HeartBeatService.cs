@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.Helper;
 using GalvaTor.MessageBox;
 using GalvaTor.Web;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.Helper;
 using GalvaTor.Resource;
 using System;
 using System.Text;

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Command;
 using System;
 using GalvaTor;
-using GalvaTor.Helper;
 using System.Windows;
 using GalvaTor.SpeedEngine;
 using Newtonsoft.Json.Linq;

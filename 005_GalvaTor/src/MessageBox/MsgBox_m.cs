@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.Helper;
 using GalvaTor.Resource;
 using System;
 using System.Windows;

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using GalvaTor.Helper;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Text;

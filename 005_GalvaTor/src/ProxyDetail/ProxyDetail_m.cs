@@ -1,8 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using LonlifeFDS.LonlifeFD;
-using GalvaTor.Helper;
+using static LonlifeFDS.LonlifeFD;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GalvaTor;
+using GalvaTor.Utils;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -248,6 +249,39 @@ namespace GalvaTor.Web
                         throw new Exception(string.Format("Web 返回值异常 【{0}】 不能为空", p));
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// 下载文件，下载内容的SHA-1与sha1一致时才保存到path
+        /// </summary>
+        /// <returns>是否已保存</returns>
+        public static bool DownloadFile(string url, string path, string sha1)
+        {
+            string tempFile = path + ".download";
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadFile(url, tempFile);
+                }
+                if (!String.Equals(MySha1.MySha1File(tempFile), sha1, StringComparison.OrdinalIgnoreCase))
+                {
+                    LOG.ERROR(String.Format("文件 {0} SHA1校验失败", url));
+                    return false;
+                }
+                File.Copy(tempFile, path, true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LOG.ERROR(String.Format("文件 {0} 下载失败：{1}", url, ex.Message));
+                return false;
+            }
+            finally
+            {
+                try { File.Delete(tempFile); }
+                catch { }
             }
         }
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace CommonLibs.Behaviors.AttachedProperties
 {
