@@ -3,6 +3,7 @@ namespace ralrizo.Views
     using System;
     using System.Windows;
     using GalaSoft.MvvmLight.Messaging;
+    using GalvaTor;
 
     /// <summary>
     /// MsgBoxView.xaml 的交互逻辑
@@ -15,7 +16,7 @@ namespace ralrizo.Views
 
             // Any message sent with this token closes the window, whoever sends it; the payload is
             // ignored.
-            Messenger.Default.Register<object>(this, Message.MsgBoxViewClose, MsgBoxViewClose);
+            Messenger.Default.Register<object>(this, MessengerToken.CLOSE_MESSAGE_BOX, MsgBoxViewClose);
 
             this.Unloaded += this.OnUnloaded;
         }

@@ -1,11 +1,10 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalvaTor;
 using GalvaTor.Main;
 using GalvaTor.Web;
-using ralrizo.Server;
 using ralrizo.ViewModel;
 using System;
 using System.Windows;

@@ -22,9 +22,9 @@ namespace ralrizo.Views
         public UpdateView()
         {
             InitializeComponent();
-            Messenger.Default.Register<object>(this, "upDataDownloadFileChanged" , DownloadFileChanged);
-            Messenger.Default.Register<object>(this, "upDataDownloadError", DownloadError);
-            Messenger.Default.Register<object>(this, "upDataDownloadFinish", DownloadFinish);
+            Messenger.Default.Register<object>(this, DalveLia.DalveLia.DownloadChange, DownloadFileChanged);
+            Messenger.Default.Register<object>(this, DalveLia.DalveLia.DownloadError, DownloadError);
+            Messenger.Default.Register<object>(this, DalveLia.DalveLia.DownloadFinish, DownloadFinish);
 
             Unloaded += (s, e) =>
             {
@@ -51,7 +51,7 @@ namespace ralrizo.Views
             Task.Factory.StartNew(() =>
             {
                 dalveLia = new DalveLia.DalveLia(GalvaTor.Web.WebSetting.Usedomain+"/api/clientUpdate/clientUpdate", null, null);
-            });
+            }).ContinueWith(task => DownloadError(null), TaskContinuationOptions.OnlyOnFaulted); // 获取更新列表失败
 
             // Both bars start empty and grow toward their MaxWidth of 360.
             procressNow.Width = 0;
