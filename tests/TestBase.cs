@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using GalvaTor;
+using GalvaTor.Web;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,11 +17,32 @@ namespace ralrizo.Tests
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "ralrizo-tests-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The server stand-in (stubs/ApiServer), on a copy of its data, for the whole run.</summary>
+        public const string Domain = "http://127.0.0.2";
+        public static readonly string ServerData = Path.Combine(Root, "server-data");
+        public static readonly ApiServer.ApiServer Server;
+
         static TestBase()
         {
             Directory.CreateDirectory(Root);
             Environment.CurrentDirectory = Root;
             LOG.INFO("tests start");
+            // Its default asks a public web service for the address.
+            ParamDictionary.Add(EParams.client_ip, "127.0.0.1");
+
+            CopyDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), ServerData);
+            Server = new ApiServer.ApiServer("127.0.0.2", ServerData, Path.Combine(Root, "server-logs"));
+            Server.Start();
+        }
+
+        private static void CopyDirectory(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, file.Substring(from.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
         }
 
         protected readonly string Dir;
@@ -33,6 +55,25 @@ namespace ralrizo.Tests
             Default.UserConf.INI.Dir = Dir + @"\Data\";
             Default.UserConf.INI.FileName = Dir + @"\Data\user_config.ini";
             Default.UserConf.REG.Major = "ralrizo-test-" + Guid.NewGuid().ToString("N");
+            WebSetting.Domains = new[] { Domain };
+            WebSetting.Usedomain = Domain;
+            WebSetting.StaticDomain = Domain;
+        }
+
+        /// <summary>Logs the stand-in's phone user in, as LoginModel does.</summary>
+        protected static void LoginAsPhoneUser()
+        {
+            WebApi.initok = true;
+            ParamDictionary.Add(EParams.username, "13800000000");
+            ParamDictionary.Add(EParams.password, "pass1234");
+            ParamDictionary.Add(EParams.country_code, "86");
+            WebApi.Login();
+            ParamDictionary.AddString(EParams.islogin, "1");
+        }
+
+        protected static string[] ServerLog(string name)
+        {
+            return File.Exists(Server.LogFile(name)) ? File.ReadAllLines(Server.LogFile(name)) : new string[0];
         }
 
         public virtual void Dispose()
