@@ -69,6 +69,7 @@ namespace GalvaTor.Areaisp
                         }
                     }
                 }
+                sr.Close();
 
                 return retList;
             }

@@ -108,8 +108,8 @@ namespace GalvaTor.Log
                 
                 try
                 {
-                    // The first record after (re)connecting only opens the connection and is not
-                    // sent; sending happens from the next record on.
+                    // The connection is opened on the first record after (re)connecting, and the
+                    // record is then sent on it.
                     if (Tcp == null)
                     {
 
@@ -128,7 +128,7 @@ namespace GalvaTor.Log
 
                         TcpStream = Tcp.GetStream();
                     }
-                    else
+
                     {
                         // Each record is encrypted and ended by CRLF, so the server can split the
                         // stream by line.
@@ -149,8 +149,8 @@ namespace GalvaTor.Log
                 }
                 catch
                 {
-                    // Any send or read error drops the connection; the next record reconnects and
-                    // is itself not sent.
+                    // Any send or read error drops the connection and this record; the next record
+                    // reconnects.
                     try
                     {
                         if (TcpStream != null)

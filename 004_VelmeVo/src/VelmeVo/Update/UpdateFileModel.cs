@@ -48,8 +48,8 @@ namespace VelmeVo.Update
             this.Url = Url + "/" + FullName;
             this.DownloadFailTimes = 0;
 
-            this.TempFileFullName = UpdateDefault.TEMP_FILE_DIR + "\\" + FullName.Replace("/", "_dir_");
-            this.BakFileFullName = UpdateDefault.BAK_FILE_DIR + "\\" + FullName.Replace("/", "_dir_");
+            this.TempFileFullName = System.IO.Path.Combine(UpdateDefault.TEMP_FILE_DIR, FullName.Replace("/", "_dir_"));
+            this.BakFileFullName = System.IO.Path.Combine(UpdateDefault.BAK_FILE_DIR, FullName.Replace("/", "_dir_"));
         }
     }
 }
