@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using GalvaTor;
 using GalvaTor.Web;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,7 +16,7 @@ namespace ralrizo.Tests
     /// </summary>
     public abstract class TestBase : IDisposable
     {
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "ralrizo-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test-run");
 
         /// <summary>The server stand-in (stubs/ApiServer), on a copy of its data, for the whole run.</summary>
         public const string Domain = "http://127.0.0.2";
@@ -24,6 +25,8 @@ namespace ralrizo.Tests
 
         static TestBase()
         {
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
             Directory.CreateDirectory(Root);
             Environment.CurrentDirectory = Root;
             LOG.INFO("tests start");
@@ -79,6 +82,9 @@ namespace ralrizo.Tests
         public virtual void Dispose()
         {
             Environment.CurrentDirectory = Root;
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + Default.UserConf.REG.Major, false);
+            try { Directory.Delete(Dir, true); }
+            catch { }
         }
 
         /// <summary>Reads a log file that its writer still holds open (Mono refuses a second open in
