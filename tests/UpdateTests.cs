@@ -1,9 +1,8 @@
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using GalaSoft.MvvmLight.Messaging;
+using GalvaTor;
 using GalvaTor.Web;
 using Xunit;
 
@@ -40,14 +39,6 @@ namespace ralrizo.Tests
             File.WriteAllLines(Path.Combine(update, "FileMd5.inf"), md5Lines);
         }
 
-        private static string Md5(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-            {
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-            }
-        }
-
         private DalveLia.DalveLia StartUpdate()
         {
             return new DalveLia.DalveLia(WebSetting.Usedomain + "/api/clientUpdate/clientUpdate", null, null);
@@ -59,7 +50,7 @@ namespace ralrizo.Tests
             File.WriteAllText("same.txt", "same");
             File.WriteAllText("changed.txt", "old");
             Publish(new[] { new[] { "same.txt", "same" }, new[] { "changed.txt", "new" }, new[] { "sub/new.txt", "brand new" }, new[] { "../outside.txt", "outside" } },
-                Md5("same") + "|same.txt", Md5("new") + "|changed.txt", Md5("brand new") + "|sub/new.txt", Md5("outside") + "|../outside.txt");
+                MD5Helper.MyMD5String("same") + "|same.txt", MD5Helper.MyMD5String("new") + "|changed.txt", MD5Helper.MyMD5String("brand new") + "|sub/new.txt", MD5Helper.MyMD5String("outside") + "|../outside.txt");
 
             DalveLia.DalveLia updater = StartUpdate();
 
@@ -83,7 +74,7 @@ namespace ralrizo.Tests
         [Fact]
         public void FileWhoseMd5NeverMatchesEndsInErrorAfterItsRetries()
         {
-            Publish(new[] { new[] { "broken.txt", "what is served" } }, Md5("what was published") + "|broken.txt");
+            Publish(new[] { new[] { "broken.txt", "what is served" } }, MD5Helper.MyMD5String("what was published") + "|broken.txt");
 
             StartUpdate();
 

@@ -9,12 +9,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
 using GalvaTor;
 using GalvaTor.Logs;
+using GalvaTor.Utils;
 using GalvaTor.Web;
 using Newtonsoft.Json.Linq;
 
@@ -191,7 +191,7 @@ namespace ApiServer
             if (path == WebSetting.Urls.HeartBeat)
                 return WithSession(form, user => HeartBeat(user));
             if (path == WebSetting.Urls.Areaisp)
-                return Reply(0, "ok", new JObject { { "file", "http://" + request.Url.Host + AreaIspPath }, { "sha1", Sha1(Path.Combine(dataDir, "l3_area_isp.data")) } });
+                return Reply(0, "ok", new JObject { { "file", "http://" + request.Url.Host + AreaIspPath }, { "sha1", MySha1.MySha1File(Path.Combine(dataDir, "l3_area_isp.data")) } });
             if (path == WebSetting.Urls.Logout)
             {
                 lock (sessions)
@@ -326,14 +326,6 @@ namespace ApiServer
         {
             int uid;
             return int.TryParse(form["uid"], out uid) ? uid : 0;
-        }
-
-        private static string Sha1(string file)
-        {
-            using (SHA1 sha1 = SHA1.Create())
-            {
-                return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(file))).Replace("-", "").ToLower();
-            }
         }
 
         #endregion
