@@ -25,6 +25,12 @@ namespace ralrizo
         private LoginView loginView;
         private MainView mainView;
 
+        public App()
+        {
+            // 开机启动时工作目录不是程序目录；先切到程序所在目录，Data\、日志和更新文件都相对于它
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);

@@ -299,7 +299,10 @@ namespace GalvaTor
                 }
                 catch (Exception ex)
                 {
-                    MsgBox.ShowUnblock(ex.Message, ResourceUiText.MB_TTL_SPEED_FAILED);
+                    if (ex is WebMessageBoxException webPop)
+                        MsgBox.ShowUnblock(webPop.model); // 服务器返回的弹窗
+                    else
+                        MsgBox.ShowUnblock(ex.Message, ResourceUiText.MB_TTL_SPEED_FAILED);
                     
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {

@@ -471,7 +471,10 @@ namespace GalvaTor.Login
                 catch (Exception ex)
                 {
                     LOG.DEBUG(ex.ToString());
-                    MsgBox.Show(ex.Message, ResourceUiText.MB_TTL_LOGIN_FAILED);
+                    if (ex is WebMessageBoxException webPop)
+                        MsgBox.Show(webPop.model); // 服务器返回的弹窗
+                    else
+                        MsgBox.Show(ex.Message, ResourceUiText.MB_TTL_LOGIN_FAILED);
                 }
                 finally
                 {
