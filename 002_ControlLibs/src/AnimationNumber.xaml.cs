@@ -40,14 +40,15 @@ namespace ControlLibs {
         }
 
         /// <summary>
-        /// The timer is created once here and reused by every Start call; Unloaded sets it to null,
-        /// so a Start call after unload throws.
+        /// The timer is created here and reused by every Start call; Unloaded releases it and
+        /// Loaded creates it again, so the control can animate after it is reloaded.
         /// </summary>
         public AnimationNumber() {
             this.InitializeComponent();
             this.keyNumbers = new List<int>();
             this.timer = new DispatcherTimer();
             this.timer.Tick += new EventHandler(this.OnTimerTick);
+            this.Loaded += new RoutedEventHandler(this.AnimationNumber_Inner_Loaded);
             this.Unloaded += new RoutedEventHandler(this.AnimationNumber_Inner_Unloaded);
         }
 
@@ -260,12 +261,13 @@ namespace ControlLibs {
         /// <returns></returns>
         private List<int> GetKeyNumber(int from, int to, int keyNumberCount) {
             var list = new List<int>();
-            // Small ranges show every integer. A range where to is less than from also takes this
-            // branch, and because the loop never runs, the list comes back empty.
-            if (to - from < keyNumberCount) {
-                for (var i = from; i <= to; i++) {
+            // Small ranges show every integer, counting down when to is less than from.
+            if (Math.Abs(to - from) < keyNumberCount) {
+                var step = to < from ? -1 : 1;
+                for (var i = from; i != to; i += step) {
                     list.Add(i);
                 }
+                list.Add(to);
                 return list;
             }
             // The division is done in integers before the result is stored as a double, so the
@@ -292,13 +294,24 @@ namespace ControlLibs {
         }
 
         /// <summary>
+        /// 重新加载时恢复定时器
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void AnimationNumber_Inner_Loaded(object sender, RoutedEventArgs e) {
+            if (this.timer == null) {
+                this.timer = new DispatcherTimer();
+                this.timer.Tick += new EventHandler(this.OnTimerTick);
+            }
+        }
+
+        /// <summary>
         /// 释放资源
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void AnimationNumber_Inner_Unloaded(object sender, RoutedEventArgs e) {
-            // The timer is set to null so its reference is released; Stop and OnTimerTick callers
-            // must therefore tolerate the null state.
+            // The timer is set to null so its reference is released; Loaded creates it again.
             if (this.timer != null) {
                 if (timer.IsEnabled) {
                     timer.Stop();

@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Media;
 using System.Windows.Threading;
 namespace ControlLibs
@@ -59,15 +61,19 @@ namespace ControlLibs
 
         /// <summary>
         /// Runs once after the first layout, so property values set in XAML are applied before
-        /// loading. Any failure, such as an empty placeholder path, is swallowed and the download
-        /// is skipped.
+        /// loading. An empty or invalid placeholder path only leaves the placeholder out; the
+        /// download still starts.
         /// </summary>
         private void ImageControl_Inner_LayoutUpdated(object sender, EventArgs e)
         {            
             try
             {
                 this.LayoutUpdated -= new EventHandler(ImageControl_Inner_LayoutUpdated);
-                Image.Source = new BitmapImage(new Uri(PlaceHolderSource, UriKind.RelativeOrAbsolute));
+                try
+                {
+                    Image.Source = new BitmapImage(new Uri(PlaceHolderSource, UriKind.RelativeOrAbsolute));
+                }
+                catch { }
                 DownloadFile(WebSource);
             }
             catch { }
@@ -79,9 +85,9 @@ namespace ControlLibs
             {
                 return;
             }
-            // The cache key is only the last segment of the URL, so two different URLs ending in
-            // the same file name share one cache file.
-            string fileName = Path.GetFileName(url);
+            // The cache file is named by the MD5 of the whole URL, so each URL has its own file and
+            // a query string gives no invalid file name.
+            string fileName = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(url))).Replace("-", "");
             string cacheFile = GetCacheFile(fileName);
             // A cached file that fails to decode is removed inside ImageIsOk and then downloaded
             // again.
@@ -124,7 +130,16 @@ namespace ControlLibs
                        // instances in the process. It does not coordinate with other processes.
                        lock (safeCopy)
                        {
-                           File.Move(tempFile, cacheFile);
+                           // A failed move (the cache file locked or just written by another
+                           // process) drops the temp copy instead of crashing the UI thread.
+                           try
+                           {
+                               File.Move(tempFile, cacheFile);
+                           }
+                           catch
+                           {
+                               File.Delete(tempFile);
+                           }
                        }
                    }
                    SetWebImageSource(cacheFile);
