@@ -72,6 +72,21 @@ namespace ralrizo.Tests
         }
 
         [Fact]
+        public void ReplaceThatCannotMoveAFileInReportsFailureAndKeepsTheOriginal()
+        {
+            File.WriteAllText("kept.txt", "old");
+            Publish(new[] { new[] { "kept.txt", "new" } }, MD5Helper.MyMD5String("new") + "|kept.txt");
+            DalveLia.DalveLia updater = StartUpdate();
+            Assert.True(WaitFor(() => events.Contains("finish")));
+            File.Delete(Path.Combine("_temp", "kept.txt"));
+
+            Assert.False(updater.Replace());
+
+            Assert.Equal("old", File.ReadAllText("kept.txt"));
+            Assert.DoesNotContain(File.ReadAllLines("BoxUpdate.log"), line => line.Contains("软件更新成功"));
+        }
+
+        [Fact]
         public void FileWhoseMd5NeverMatchesEndsInErrorAfterItsRetries()
         {
             Publish(new[] { new[] { "broken.txt", "what is served" } }, MD5Helper.MyMD5String("what was published") + "|broken.txt");

@@ -14,10 +14,11 @@ namespace ralrizo.Views
     public partial class UpdateView : Window
     {
         /// <summary>
-        /// Assigned on a worker thread in Window_Loaded. The messenger handlers read it and expect
-        /// it to be set by then.
+        /// Created on a worker thread in Window_Loaded. The updater starts sending messages before
+        /// its constructor returns, so the handlers wait for the creation to finish.
         /// </summary>
-        DalveLia.DalveLia dalveLia { get; set; }
+        Task<DalveLia.DalveLia> creating;
+        DalveLia.DalveLia dalveLia { get { return creating.Result; } }
         public bool updateResult { set; get; }
         public UpdateView()
         {
@@ -48,10 +49,11 @@ namespace ralrizo.Views
         {
             // Keeps the update window above other windows while files download.
             this.Topmost = true;
-            Task.Factory.StartNew(() =>
+            creating = Task.Factory.StartNew(() =>
             {
-                dalveLia = new DalveLia.DalveLia(GalvaTor.Web.WebSetting.Usedomain+"/api/clientUpdate/clientUpdate", null, null);
-            }).ContinueWith(task => DownloadError(null), TaskContinuationOptions.OnlyOnFaulted); // 获取更新列表失败
+                return new DalveLia.DalveLia(GalvaTor.Web.WebSetting.Usedomain+"/api/clientUpdate/clientUpdate", null, null);
+            });
+            creating.ContinueWith(task => DownloadError(null), TaskContinuationOptions.OnlyOnFaulted); // 获取更新列表失败
 
             // Both bars start empty and grow toward their MaxWidth of 360.
             procressNow.Width = 0;
@@ -87,10 +89,10 @@ namespace ralrizo.Views
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                // Replace runs before Close, while the updater instance still exists.
+                // Replace runs before Close, while the updater instance still exists; the update
+                // counts only when every file was replaced.
                 GalvaTor.LOG.ERROR("更新成功");
-                updateResult = true;
-                dalveLia.Replace();
+                updateResult = dalveLia.Replace();
                 this.Close();
             }));
         }

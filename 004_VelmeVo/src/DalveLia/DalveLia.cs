@@ -212,8 +212,10 @@ namespace DalveLia
         /// <summary>
         /// 更新文件
         /// </summary>
-        public void Replace()
+        /// <returns>所有文件都已替换时为true</returns>
+        public bool Replace()
         {
+            bool result = true;
             if (!Directory.Exists(UpdateDefault.BAK_FILE_DIR))
             {
                 Directory.CreateDirectory(UpdateDefault.BAK_FILE_DIR);
@@ -249,10 +251,21 @@ namespace DalveLia
                     //更新文件
                     File.Move(UpdateFileList[i].TempFileFullName, UpdateFileList[i].Path);
                 }
-                catch
-                { }
+                catch (Exception ex)
+                {
+                    //更新失败，还原备份的原文件
+                    result = false;
+                    UpdateLog.Add(string.Format("文件 {0} 替换失败：{1}", UpdateFileList[i].Path, ex.Message));
+                    try
+                    {
+                        File.Move(UpdateFileList[i].BakFileFullName, UpdateFileList[i].Path);
+                    }
+                    catch
+                    { }
+                }
             }
-            UpdateLog.Add("软件更新成功,重新启动！");
+            UpdateLog.Add(result ? "软件更新成功,重新启动！" : "软件更新失败！");
+            return result;
         }
 
         /// <summary>
