@@ -36,8 +36,8 @@ namespace ralrizo.Views
 
         private void OnLoaded(Object sender, RoutedEventArgs e)
         {
-            // Detached on first load so that reloading the control does not run the reset and
-            // registration again.
+            // Detached here and attached again on unload, so each load runs the reset and
+            // registration once.
             this.Loaded -= OnLoaded;
 
             // Starts the view in the starting state, with the flags cleared and any leftover
@@ -60,6 +60,7 @@ namespace ralrizo.Views
             Messenger.Default.Unregister<String>(this, MessengerToken.SpeedReset, OnSpeedServiceReset);
             Messenger.Default.Unregister<TrafficLimit>(this, MessengerToken.TrafficLimit, OnSpeedServiceTrafficLimit);
             Messenger.Default.Unregister<String>(this, MessengerToken.SpeedCompleted, OnSpeedServiceCompleted);
+            this.Loaded += OnLoaded;
         }
 
         private void OnSpeedServiceStart(String obj)
@@ -113,12 +114,13 @@ namespace ralrizo.Views
         Storyboard speedCompletedViewLoadAnimation;
         /// <summary>
         /// Builds the storyboard that slides the completed view up from one control height below to
-        /// its place. It is built once and reused.
+        /// its place. It is built once and reused. The height is this control's, which is laid out,
+        /// since the completed view has only just been made visible.
         /// </summary>
         private void AddTranslateYAnimation()
         {
             DoubleAnimation translateAnimation = new DoubleAnimation();
-            translateAnimation.From = speedCompleted.ActualHeight;
+            translateAnimation.From = this.ActualHeight;
             translateAnimation.To = 0;
             translateAnimation.Duration = TimeSpan.FromMilliseconds(1200);
             translateAnimation.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
@@ -153,8 +155,7 @@ namespace ralrizo.Views
 
             speedCompleted.Visibility = Visibility.Visible;
 
-                // Built on first use, when the completed view has been laid out and ActualHeight
-                // has a size.
+                // Built on first use.
                 if (this.speedCompletedViewLoadAnimation == null)
                 {
                     AddTranslateYAnimation();

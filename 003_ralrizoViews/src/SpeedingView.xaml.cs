@@ -102,13 +102,18 @@ namespace ralrizo.Views
             this.animationItem.CurrentPart = 1;
 
             // After part 1's duration the background colour is frozen until StartPart2 resumes it.
-            // The sleep runs off the UI thread, and Pause is marshalled back to the dispatcher.
+            // The sleep runs off the UI thread, and Pause is marshalled back to the dispatcher; it
+            // is skipped when this run was stopped, restarted or has reached part 2 meanwhile.
+            AnimationItem item = this.animationItem;
             Task.Factory.StartNew(() =>
             {
-                Thread.Sleep(TimeSpan.FromMilliseconds(this.animationItem.Part1Milliseconds));
+                Thread.Sleep(TimeSpan.FromMilliseconds(item.Part1Milliseconds));
                 this.Dispatcher.BeginInvoke((Action)delegate ()
                 {
-                    this.backgroundColorAnimation.Pause();
+                    if (this.animationItem == item && item.CurrentPart == 1)
+                    {
+                        this.backgroundColorAnimation.Pause();
+                    }
                 });
             });
         }
