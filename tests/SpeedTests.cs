@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Threading;
 using GalvaTor;
 using GalvaTor.Areaisp;
@@ -158,6 +159,16 @@ namespace ralrizo.Tests
 
             Assert.True(WaitFor(() => ServerLog("error.log").Any(line => line.Contains(mark))));
             Assert.Contains("error_id=1040", ServerLog("error.log").Single(line => line.Contains(mark)));
+        }
+
+        /// <summary>IPv6Helper runs netsh through ExeCmd when a speed-up starts and stops.</summary>
+        [Fact]
+        public void CommandWithMuchErrorOutputRunsToItsEnd()
+        {
+            Task command = Task.Run(() => SystemHelper.ExeCmd("sh", "-c \"head -c 1000000 /dev/zero >&2; echo done > finished\""));
+
+            Assert.True(command.Wait(10000));
+            Assert.True(File.Exists("finished"));
         }
 
         [Fact]

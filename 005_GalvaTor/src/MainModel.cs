@@ -358,9 +358,21 @@ namespace GalvaTor
 
             catch (Exception ex)
             {
-                // Unexpected errors are logged with code 2020 only; SpeedState is not reset on
-                // this path.
+                // Unexpected errors are logged with code 2020; a start that had not yet succeeded
+                // is reset like the failures above.
                 LOG.ERROR(2020, ex.Message);
+                if (SpeedState == SpeedType.SD_OPEN)
+                {
+                    SpeedState = SpeedType.SD_NONE;
+                    try
+                    {
+                        DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                        {
+                            Messenger.Default.Send<string>(string.Empty, MessengerToken.SpeedReset);
+                        });
+                    }
+                    catch { }
+                }
             }
         }
 

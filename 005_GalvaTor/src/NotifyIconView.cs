@@ -31,15 +31,16 @@ namespace GalvaTor
             get
             {
                 // Double-checked locking so Init runs only once even when Instance is first read
-                // from several threads.
+                // from several threads; the instance is published only after Init.
                 if (_instance == null)
                 {
                     lock (_lockHelper)
                     {
                         if (_instance == null)
                         {
-                            _instance = new NotifyIconView();
-                            _instance.Init();
+                            NotifyIconView instance = new NotifyIconView();
+                            instance.Init();
+                            _instance = instance;
                         }
                     }
                 }
@@ -110,13 +111,13 @@ namespace GalvaTor
                 if (BootStartHelper.Enable())
                 {
                     ShowBalloonTip(ResourceUiText.TB_TTL_BOOTSTART_HINT + "\r\n" + ResourceUiText.TB_TXT_OPEN_BOOTSTART_SUCCEED);
-                    // Saved only on success; on failure the menu check stays toggled while the
-                    // stored value does not change.
+                    // Saved only on success; on failure the menu check goes back to the real state.
                     ParamDictionary.AddString(EParams.boot_start, "1");
                     ParamDictionary.SaveParamsToLocal(EParams.boot_start);
                 }
                 else
                 {
+                    (sender as ToolStripMenuItem).Checked = false;
                     ShowBalloonTip(ResourceUiText.TB_TTL_BOOTSTART_HINT + "\r\n" + ResourceUiText.TB_TXT_OPEN_BOOTSTART_FAILED);
                 }
             }
@@ -130,6 +131,7 @@ namespace GalvaTor
                 }
                 else
                 {
+                    (sender as ToolStripMenuItem).Checked = true;
                     ShowBalloonTip(ResourceUiText.TB_TTL_BOOTSTART_HINT + "\r\n" + ResourceUiText.TB_TXT_CLOSE_BOOTSTART_FAILED);
                 }
             }

@@ -59,19 +59,21 @@ namespace GalvaTor
 
         public static bool PingOk(string host)
         {
-            // 去掉http:// 比如 http://www.baidu.com
+            // 只留主机名，去掉协议和路径 比如 http://www.baidu.com、https://www.baidu.com/path
             try
             {
-                host = host.Replace("http://", "");
-                System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping();
-                System.Net.NetworkInformation.PingOptions options = new System.Net.NetworkInformation.PingOptions();
-                options.DontFragment = true;
-                string data = "abcdefghijklmnopqrstuvwxyz";
-                byte[] buffer = Encoding.ASCII.GetBytes(data);
-                int timeout = 1000; // Timeout 时间，单位：毫秒
-                System.Net.NetworkInformation.PingReply reply = p.Send(host, timeout, buffer, options);
-                if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
-                    return true;
+                host = new Uri(host.Contains("://") ? host : "http://" + host).Host;
+                using (System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping())
+                {
+                    System.Net.NetworkInformation.PingOptions options = new System.Net.NetworkInformation.PingOptions();
+                    options.DontFragment = true;
+                    string data = "abcdefghijklmnopqrstuvwxyz";
+                    byte[] buffer = Encoding.ASCII.GetBytes(data);
+                    int timeout = 1000; // Timeout 时间，单位：毫秒
+                    System.Net.NetworkInformation.PingReply reply = p.Send(host, timeout, buffer, options);
+                    if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
+                        return true;
+                }
             }
             catch
             {
@@ -101,10 +103,13 @@ namespace GalvaTor
             //在黑窗口中显示内容输出（silence，沉默也可以理解，表示并不显示，有些时候这个属性为false则脚本执行到这里就无法继续执行了，造成卡死现象）
             string strStdOutput;
             string strStdError;
+            // 错误输出同时异步读取，否则子进程写满错误输出管道后会和这里互相等待
+            System.Threading.Tasks.Task<string> stdErrorTask = p.StandardError.ReadToEndAsync();
             strStdOutput = p.StandardOutput.ReadToEnd();
-            strStdError = p.StandardError.ReadToEnd();
+            strStdError = stdErrorTask.Result;
            
             p.WaitForExit();
+            p.Dispose();
         }
     }
 }

@@ -16,8 +16,8 @@ namespace GalvaTor.Log
     {
 
         /// <summary>
-        /// Created lazily on first access to Instance; Init runs inside the lock so no caller sees
-        /// an instance without its file writer.
+        /// Created lazily on first access to Instance; Init runs inside the lock and the instance is
+        /// published after it, so no caller sees an instance before Init has run.
         /// </summary>
         private static ConnectLog _instance = null;
         private static readonly object _lockHelper = new object();
@@ -38,11 +38,12 @@ namespace GalvaTor.Log
                     {
                         if (_instance == null)
                         {
-                            _instance = new ConnectLog();
+                            ConnectLog instance = new ConnectLog();
                             // Init opens the file only when ConnectLog_OnOff is set at first
                             // access; turning it on later leaves _StreamWriter null and local
                             // writes throw inside DoWork.
-                            _instance.Init();
+                            instance.Init();
+                            _instance = instance;
                         }
                     }
                 }
@@ -121,9 +122,10 @@ namespace GalvaTor.Log
                         {
                             LOG.ERROR(string.Format( "Tcp连接创建失败！Server:[{0}]未开启连接日志接收服务", Logs.LogSetting.IP));
                             // A refused connection turns server forwarding off for the rest of the
-                            // run, so one failure stops all later attempts.
+                            // run, so one failure stops all later attempts; the record still goes
+                            // to the local file below.
                             Logs.LogSetting.SaveConnectToServer = false;
-                            return;
+                            throw;
                         }
 
                         TcpStream = Tcp.GetStream();
@@ -280,8 +282,9 @@ namespace GalvaTor.Log
                     {
                         if (_instance == null)
                         {
-                            _instance = new DnsLog();
-                            _instance.Init();
+                            DnsLog instance = new DnsLog();
+                            instance.Init();
+                            _instance = instance;
                         }
                     }
                 }

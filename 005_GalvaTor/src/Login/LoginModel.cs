@@ -404,6 +404,9 @@ namespace GalvaTor.Login
         /// <param name="value"></param>
         private void OnLoginClickCommandExcute(object value)
         {
+            // 登陆进行中：按钮和回车都不再发起第二次登陆
+            if (!Visiables.LoginButtonIsEnable) return;
+
             // When the special mode applies, login stops here with no authentication.
             if (SecurityManager.OpenSpecialMode(User)) return;
 
@@ -432,6 +435,9 @@ namespace GalvaTor.Login
                 ParamDictionary.Add(EParams.password, User.PasswordOfEmail);
             }
 
+            // Disabled before the task starts, so a quick second click or Enter finds a login
+            // already running.
+            Visiables.LoginButtonIsEnable = false;
             // Runs off the UI thread so the window stays responsive during the web call.
             Task.Factory.StartNew(() =>
             {
@@ -439,9 +445,6 @@ namespace GalvaTor.Login
 
                 try
                 {
-                    // The button is disabled only once the task starts, so a quick second click
-                    // can start a second login.
-                    Visiables.LoginButtonIsEnable = false;
                     UiText.Login = GalvaTor.Resource.ResourceUiText.SigningOn;
 
                     JToken obj = WebApi.Login();

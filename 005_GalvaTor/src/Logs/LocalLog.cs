@@ -51,16 +51,17 @@ namespace GalvaTor.Logs
 
         }
         /// <summary>
-        /// Double-checked creation; the file is opened inside the lock, before any caller can
-        /// write.
+        /// Double-checked creation; the file is opened inside the lock and the instance is
+        /// published only after that, so no caller gets one without its writer.
         /// </summary>
         public static LocalLog Instance{
             get{
                 if (_instance == null){
                     lock (_lockHelper){
                         if (_instance == null){
-                            _instance = new LocalLog();
-                            _instance.Init();
+                            LocalLog instance = new LocalLog();
+                            instance.Init();
+                            _instance = instance;
                         }
                     }            
                 }

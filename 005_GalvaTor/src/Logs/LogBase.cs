@@ -39,11 +39,12 @@ namespace GalvaTor.Logs
         /// </summary>
         public object Pop()
         {
-            // On an empty queue callers get string.Empty, not null.
+            // On an empty queue callers get string.Empty, not null, also when another thread took
+            // the last item first.
             object value = string.Empty;
-            if (!_LogQueue.IsEmpty)
+            if (!_LogQueue.IsEmpty && !_LogQueue.TryDequeue(out value))
             {
-                _LogQueue.TryDequeue(out value);
+                value = string.Empty;
             }
             return value;
         }

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -57,7 +58,7 @@ namespace GalvaTor.Main
                     foreach (JToken item in fight_proccess_data["data"] as JArray)
                     {
                         //提取进程名
-                        String progressName = item["course"].ToString().Replace(".exe", "");
+                        String progressName = Regex.Replace(item["course"].ToString(), @"\.exe", "", RegexOptions.IgnoreCase);
 
                         //不需要提示的进程
                         if (no_tips_processes.Exists(p => String.Equals(p, progressName, StringComparison.InvariantCultureIgnoreCase)))

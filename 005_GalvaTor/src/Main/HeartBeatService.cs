@@ -98,16 +98,17 @@ namespace GalvaTor.Main
         }
 
         /// <summary>
-        /// Double-checked creation; Init runs inside the lock so no caller gets a timer-less
-        /// instance.
+        /// Double-checked creation; Init runs inside the lock and the instance is published after
+        /// it, so no caller gets a timer-less instance.
         /// </summary>
         public static HeartBeatService Instance{
             get{
                 if (_instance == null){
                     lock (_lockHelper){
                         if (_instance == null){
-                            _instance = new HeartBeatService();
-                            _instance.Init();
+                            HeartBeatService instance = new HeartBeatService();
+                            instance.Init();
+                            _instance = instance;
                         }
                     }
                 }

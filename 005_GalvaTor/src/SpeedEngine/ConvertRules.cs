@@ -189,9 +189,9 @@ namespace GalvaTor.SpeedEngine
 
                     LOG.DEBUG(string.Format("流量分组[ {0} ]添加[ {1} ]条规则", flowGroupId, flowGroup.RulesList.Count));
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    LOG.ERROR(string.Format("流量分组[ {0} ]创建失败，规则被跳过：{1}", flowGroupId, ex.Message));
                 }
 
                 // The group id to rule id mapping is recorded even when the group itself failed to

@@ -62,7 +62,8 @@ namespace GalvaTor.SpeedEngine
 
         /// <summary>
         /// Creates the driver once, starts the log polling thread once, and loads the driver in
-        /// stream mode. It blocks until the load has run on the UI thread.
+        /// stream mode. It blocks until the load has run on the UI thread, and fails when the load
+        /// threw there.
         /// </summary>
         public bool Init()
         {
@@ -87,21 +88,31 @@ namespace GalvaTor.SpeedEngine
                 }
                 // Gives the queued creation time to run before the Load dispatch is sent.
                 Thread.Sleep(100);
+                Exception loadError = null;
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    this.LonlifeFDBuffer.Load(LonlifeFD.FDMode.Stream);
-                    // Set only after Load returns, so the wait below ends only once the driver is
-                    // loaded.
-                    IsLoad = true;
+                    try
+                    {
+                        this.LonlifeFDBuffer.Load(LonlifeFD.FDMode.Stream);
+                        // Set only after Load returns, so the wait below ends only once the driver
+                        // is loaded.
+                        IsLoad = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        loadError = ex;
+                    }
                 });
                 // This is logged when the load has been dispatched, which may be before it
                 // finishes.
                 LOG.DEBUG("LonlifeFDS LSP模式加载成功");
 
-                // Has no timeout. If Load throws on the UI thread, IsLoad stays false and this
-                // loop never ends.
-                while(!IsLoad)
+                // Has no timeout; it ends when Load has returned or thrown on the UI thread, and
+                // a Load error goes to the catch below.
+                while(!IsLoad && loadError == null)
                     Thread.Sleep(10);
+                if (loadError != null)
+                    throw loadError;
 
                 return true;
             }

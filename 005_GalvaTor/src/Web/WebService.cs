@@ -55,12 +55,17 @@ namespace GalvaTor.Web
                 request.ServicePoint.Expect100Continue = false;
 
                 request.Timeout = WebSetting.RequestTimeoutSec * 1000;
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(bytes, 0, bytes.Length);
-                requestStream.Close();
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                string responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                response.Close();
+                // 出错时也关闭请求流、响应和读取器，不占着连接
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(bytes, 0, bytes.Length);
+                }
+                string responseText;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    responseText = reader.ReadToEnd();
+                }
                 JToken jToken = JToken.Parse(StringHelper.Decrypt(responseText));
                 LOG.DEBUG(String.Format("Response Data = 【{0}】", StringHelper.Decrypt(responseText)));
                 try
