@@ -157,7 +157,7 @@ namespace GalvaTor.Login
                 Set("SelectCountry", ref _SelectCountry, value);
 
                 // 向登录界面发送选择的选择码
-                Messenger.Default.Send<object>(value.Code, "CHANGE_COUNTRY_CODE");
+                Messenger.Default.Send<object>(value.Code, MessengerToken.CHANGE_COUNTRY_CODE);
             }
         }
 
@@ -261,7 +261,7 @@ namespace GalvaTor.Login
             // Visiables must already be set: this setter calls it.
             IsChecked = false;
 
-            Messenger.Default.Register<object>(this, "LOGIN_VIEW_HIDE_COUNTRY_CODE", Hide);
+            Messenger.Default.Register<object>(this, MessengerToken.LOGIN_VIEW_HIDE_COUNTRY_CODE, Hide);
 
             LoadCountryCode();
             // Must run after LoadCountryCode, since it looks in CountryList.
@@ -297,7 +297,7 @@ namespace GalvaTor.Login
 
         private void CloseCommandExcute()
         {
-            Messenger.Default.Send<object>(null, "LOGIN_VIEW_CLOSE");
+            Messenger.Default.Send<object>(null, MessengerToken.LOGIN_VIEW_CLOSE);
         }
         #endregion
 
@@ -337,7 +337,7 @@ namespace GalvaTor.Login
         /// </summary>
         private void HideCountrycodeCommandExcute()
         {
-            Messenger.Default.Send<object>(null, "LOGIN_VIEW_HIDE_COUNTRY_CODE");
+            Messenger.Default.Send<object>(null, MessengerToken.LOGIN_VIEW_HIDE_COUNTRY_CODE);
         }
         #endregion
 
@@ -456,7 +456,7 @@ namespace GalvaTor.Login
                     ParamDictionary.AddString(EParams.islogin, "1");
 
 
-                    Messenger.Default.Send<object>(null, "LOGIN_SUCCESS");
+                    Messenger.Default.Send<object>(null, MessengerToken.LOGIN_SUCCESS);
           
 
                     // 检测是否有弹出最新消息
@@ -540,7 +540,7 @@ namespace GalvaTor.Login
                 // sent only when it did so.
                 if (ParamDictionary.GetString(EParams.islogin) == "1")
                 {
-                    Messenger.Default.Send<Object>(null, "LOGIN_SUCCESS");
+                    Messenger.Default.Send<Object>(null, MessengerToken.LOGIN_SUCCESS);
                 }
             }
             catch (Exception ex)
@@ -764,7 +764,7 @@ namespace GalvaTor.Login
             TitleChangePhone = Visibility.Visible;
             // The view switches its input fields on this message; these properties only move the
             // titles.
-            Messenger.Default.Send<LoginType>(LoginType.Email, "CHANGE_LOGIN_TYPE");
+            Messenger.Default.Send<LoginType>(LoginType.Email, MessengerToken.CHANGE_LOGIN_TYPE);
             HideCountryCode();
         }
 
@@ -775,7 +775,7 @@ namespace GalvaTor.Login
         {
             TitleChangeEmail = Visibility.Visible;
             TitleChangePhone = Visibility.Hidden;
-            Messenger.Default.Send<LoginType>(LoginType.Phone, "CHANGE_LOGIN_TYPE");
+            Messenger.Default.Send<LoginType>(LoginType.Phone, MessengerToken.CHANGE_LOGIN_TYPE);
             HideCountryCode();
         }
 

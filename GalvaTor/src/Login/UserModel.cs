@@ -122,8 +122,8 @@ namespace GalvaTor.Login
             }
             // The message tokens must match the senders' strings exactly, or these handlers are
             // never called.
-            Messenger.Default.Register<LoginType>(this, "CHANGE_LOGIN_TYPE", ChangeLoginType);
-            Messenger.Default.Register<object>(this, "CHANGE_COUNTRY_CODE", ChangeCountrycode);
+            Messenger.Default.Register<LoginType>(this, MessengerToken.CHANGE_LOGIN_TYPE, ChangeLoginType);
+            Messenger.Default.Register<object>(this, MessengerToken.CHANGE_COUNTRY_CODE, ChangeCountrycode);
         }
     }    
 }

@@ -87,7 +87,7 @@ namespace GalvaTor.MessageBox
         private void SendCloseMessage()
         {
             // The token string must match the one the window registers to close itself.
-            Messenger.Default.Send<Object>(null, "关闭弹窗");
+            Messenger.Default.Send<Object>(null, MessengerToken.CLOSE_MESSAGE_BOX);
         }
 
         public MsgBoxModel(String strContent, 
