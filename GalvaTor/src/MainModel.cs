@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
+using GalvaTor.Log;
 using GalvaTor.Main;
 using GalvaTor.News;
 using GalvaTor.Resource;
@@ -358,9 +359,9 @@ namespace GalvaTor
 
             catch (Exception ex)
             {
-                // Unexpected errors are logged with code 2020; a start that had not yet succeeded
-                // is reset like the failures above.
-                LOG.ERROR(2020, ex.Message);
+                // Unexpected errors are logged with code WIN_EXC_SPEED_START; a start that had not yet
+                // succeeded is reset like the failures above.
+                LOG.ERROR(ERROR_CODE.WIN_EXC_SPEED_START, ex.Message);
                 if (SpeedState == SpeedType.SD_OPEN)
                 {
                     SpeedState = SpeedType.SD_NONE;
@@ -411,7 +412,7 @@ namespace GalvaTor
             LimitLinkCommand = new RelayCommand(LimitLinkCommandExcute);
             RemoteHlperCommand = new RelayCommand(RemoteHlperCommandExcute);
 
-            Messenger.Default.Register<object>(this, "ExeExit", ExeExit);
+            Messenger.Default.Register<object>(this, MessengerToken.ExeExit, ExeExit);
             Messenger.Default.Register<string>(this, MessengerToken.CONTROL_CODE_101, ControlCodeWith101);
             Messenger.Default.Register<object>(this, MessengerToken.MAIN_UPDATE_PARAMS, UpdateParams);
             Messenger.Default.Register<object>(this, MessengerToken.HEARTBEAT_TIOMEOUT_STOP_SPEED, HeartBeatTimeoutAndStopSpeed);

@@ -9,10 +9,10 @@ namespace GalvaTor.Logs
         /// The file names are relative to Environment.CurrentDirectory where they are opened, not
         /// to the executable.
         /// </summary>
-        private static string _Filename = "running.log";
+        private static string _Filename = Default.Log.Filename;
 
-        private static string _ConnectLogFilename = "connect.log";
-        private static string _DnsLogFilename = "dns.log";
+        private static string _ConnectLogFilename = Default.Log.ConnectLogFilename;
+        private static string _DnsLogFilename = Default.Log.DnsLogFilename;
 
         /// <summary>
         /// 日志文件名
@@ -52,7 +52,7 @@ namespace GalvaTor.Logs
         }
 
 
-        private static bool _SaveConnectToLocalFile = true;
+        private static bool _SaveConnectToLocalFile = Default.Log.SaveConnectToLocalFile;
 
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace GalvaTor.Logs
         }
 
 
-        private static bool _SaveConnectToServer = false;
+        private static bool _SaveConnectToServer = Default.Log.SaveConnectToServer;
 
 
 
@@ -81,7 +81,7 @@ namespace GalvaTor.Logs
             // less drops one item on every push.
             set { LogSetting._MaxCacheCount = value; }
         }
-        private static int _MaxCacheCount = 10000;
+        private static int _MaxCacheCount = Default.Log.MaxCacheCount;
 
         /// <summary>
         /// 连接日志服务端端口
@@ -95,7 +95,7 @@ namespace GalvaTor.Logs
         /// <summary>
         /// Used only with IP; both are read each time ConnectLog reconnects.
         /// </summary>
-        private static int _Port = 9998;
+        private static int _Port = Default.Log.Port;
 
 
         /// <summary>
@@ -111,6 +111,6 @@ namespace GalvaTor.Logs
         /// Empty by default, which stops connection records from being sent even when
         /// SaveConnectToServer is true.
         /// </summary>
-        private static string _IP = "";
+        private static string _IP = Default.Log.IP;
     }
 }

@@ -45,13 +45,13 @@ namespace GalvaTor.Main
                 {
                     JToken fight_proccess_data = WebApi.FightProccess();
                     //写本地text列表的硬代码
-                    if (!File.Exists("Data/no_tips_processes.data"))
+                    if (!File.Exists(Default.ProccessName.NO_TIPS_FILE_NAME))
                     {
-                        File.AppendAllText("Data/no_tips_processes.data", 
+                        File.AppendAllText(Default.ProccessName.NO_TIPS_FILE_NAME, 
                             string.Format("{0}\r\n", Default.UserConf.MainProccessName));
                     }
 
-                    List<String> no_tips_processes = new List<String>(File.ReadAllLines("Data/no_tips_processes.data"));
+                    List<String> no_tips_processes = new List<String>(File.ReadAllLines(Default.ProccessName.NO_TIPS_FILE_NAME));
 
                     // Server entries are matched by name without ".exe" and case-insensitively
                     // against the skip list and running processes.
@@ -114,7 +114,7 @@ namespace GalvaTor.Main
                                     no_tips_processes.Add(progressName);
                                     // Added both in memory and on disk, so it is skipped for the
                                     // rest of this run and later runs.
-                                    File.AppendAllText("Data/no_tips_processes.data", progressName + "\r\n");
+                                    File.AppendAllText(Default.ProccessName.NO_TIPS_FILE_NAME, progressName + "\r\n");
                                 }
 
                             }catch{}                                                     

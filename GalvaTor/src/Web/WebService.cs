@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GalvaTor;
+using GalvaTor.Log;
 using GalvaTor.Utils;
 using System;
 using System.Diagnostics;
@@ -90,31 +91,31 @@ namespace GalvaTor.Web
                         switch (exWeb.Status)
                         {
                             case WebExceptionStatus.NameResolutionFailure:
-                                LOG.ERROR(10000, "WIN_WEB_NAME_RESOLUTION_FAIURE:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_NAME_RESOLUTION_FAIURE, "WIN_WEB_NAME_RESOLUTION_FAIURE:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.ConnectFailure:
-                                LOG.ERROR(10010, "WIN_WEB_CONNECT_FAILUER:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_CONNECT_FAILUER, "WIN_WEB_CONNECT_FAILUER:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.ReceiveFailure:
-                                LOG.ERROR(10020, "WIN_WEB_RECEIVE_FAILURE:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_RECEIVE_FAILURE, "WIN_WEB_RECEIVE_FAILURE:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.SendFailure:
-                                LOG.ERROR(10030, "WIN_WEB_SEND_FAILURE:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_SEND_FAILURE, "WIN_WEB_SEND_FAILURE:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.ProtocolError:
-                                LOG.ERROR(10040, "WIN_WEB_PROTOCOL_ERROR:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_PROTOCOL_ERROR, "WIN_WEB_PROTOCOL_ERROR:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.ConnectionClosed:
-                                LOG.ERROR(10050, "WIN_WEB_CONNECTTION_CLOSED:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_CONNECTTION_CLOSED, "WIN_WEB_CONNECTTION_CLOSED:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.ServerProtocolViolation:
-                                LOG.ERROR(10060, "WIN_WEB_SERVER_PROTOCOLVIOLATION:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_SERVER_PROTOCOLVIOLATION, "WIN_WEB_SERVER_PROTOCOLVIOLATION:" + exWeb.Message);
                                 break;
                             case WebExceptionStatus.Timeout:
-                                LOG.ERROR(10070, "WIN_WEB_TIMEOUT:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_TIMEOUT, "WIN_WEB_TIMEOUT:" + exWeb.Message);
                                 break;
                             default:
-                                LOG.ERROR(10090, "WIN_WEB_UNKNOWERROR:" + exWeb.Message);
+                                LOG.ERROR(ERROR_CODE.WIN_WEB_UNKNOWERROR, "WIN_WEB_UNKNOWERROR:" + exWeb.Message);
                                 break;
                         }
                     }
@@ -169,20 +170,20 @@ namespace GalvaTor.Web
         {
             if (jToken["data"] == null)
             {
-                LOG.ERROR(10100, string.Format("Web 返回值异常 【data】 不能为空"));
-                throw new Exception(string.Format("Web 返回值异常 【data】 不能为空"));
+                LOG.ERROR(ERROR_CODE.WIN_WEB_RETURN_VALUE_ERROR, "Web 返回值异常 【data】 不能为空");
+                throw new Exception("Web 返回值异常 【data】 不能为空");
             }
             if (jToken["code"] == null)
             {
-                LOG.ERROR(10100, string.Format("Web 返回值异常 【code】 不能为空"));
-                throw new Exception(string.Format("Web 返回值异常 【code】 不能为空"));
+                LOG.ERROR(ERROR_CODE.WIN_WEB_RETURN_VALUE_ERROR, "Web 返回值异常 【code】 不能为空");
+                throw new Exception("Web 返回值异常 【code】 不能为空");
             }
 
             try
             {
                 if (jToken.Value<int>("code") != 0)
                 {
-                    LOG.ERROR(10110, "接收到的数据是:" + jToken["info"].ToString());
+                    LOG.ERROR(ERROR_CODE.WIN_WEB_RESV_CODE_NOT_ZERO, "接收到的数据是:" + jToken["info"].ToString());
                 }
             }
             catch
@@ -250,7 +251,7 @@ namespace GalvaTor.Web
                     }
                     else
                     {
-                        LOG.ERROR(10100, string.Format("Web 返回值异常 【{0}】 不能为空", p));
+                        LOG.ERROR(ERROR_CODE.WIN_WEB_RETURN_VALUE_ERROR, string.Format("Web 返回值异常 【{0}】 不能为空", p));
                         throw new Exception(string.Format("Web 返回值异常 【{0}】 不能为空", p));
                     }
                 }

@@ -12,7 +12,7 @@ namespace GalvaTor.Web
         public static string Usedomain { get { return WebSetting._Usedomain; } set { WebSetting._Usedomain = value; } }
 
 
-        private static int _RequestTimeoutSec = 15; //15秒
+        private static int _RequestTimeoutSec = Default.Web.RequestTimeoutSec;
         public static int RequestTimeoutSec { get { return WebSetting._RequestTimeoutSec; } set { WebSetting._RequestTimeoutSec = value; } }
 
 
