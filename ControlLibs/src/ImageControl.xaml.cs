@@ -108,7 +108,7 @@ namespace ControlLibs
             }
             // Downloading into a uniquely named temp file keeps half-written data from ever
             // appearing at the cache path.
-            string tempFile = string.Format(Path.Combine(tempfolder, Guid.NewGuid().ToString()));
+            string tempFile = Path.Combine(tempfolder, Guid.NewGuid().ToString());
             using (var client = new WebClient())
             {
                 client.DownloadFileCompleted += (sender, args) =>

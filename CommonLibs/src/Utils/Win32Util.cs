@@ -94,10 +94,9 @@ namespace CommonLibs.Utils
             // GetCursorPos returns physical screen pixels; the result is not converted to WPF
             // device-independent units, so it differs from WPF coordinates when DPI scaling is not
             // 100%.
-            System.Drawing.Point wpfPoint;
-            wpfPoint = new System.Drawing.Point();
-            Win32Util.GetCursorPos(ref wpfPoint);
-            return new System.Windows.Point((double)wpfPoint.X, (double)wpfPoint.Y);     
+            System.Drawing.Point cursorPoint = new System.Drawing.Point();
+            Win32Util.GetCursorPos(ref cursorPoint);
+            return new System.Windows.Point(cursorPoint.X, cursorPoint.Y);     
 		}
 
         #endregion

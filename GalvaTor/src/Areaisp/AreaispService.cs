@@ -44,11 +44,11 @@ namespace GalvaTor.Areaisp
                         var success = WebService.DownloadFile(result["data"]["file"].ToString(), Environment.CurrentDirectory + "\\Data\\l3_area_isp.data", result["data"]["sha1"].ToString());
                         if (!success)
                         {                            
-                            LOG.ERROR(String.Format("文件下载失败 !!!"));
+                            LOG.ERROR("文件下载失败 !!!");
                         }
                         else
                         {                            
-                            LOG.DEBUG(String.Format("文件下载成功 !!!"));
+                            LOG.DEBUG("文件下载成功 !!!");
                         }
                     }
                 }

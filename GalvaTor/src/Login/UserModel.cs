@@ -107,7 +107,7 @@ namespace GalvaTor.Login
             Countrycode = ParamDictionary.GetString(EParams.country_code);
             // This assignment goes through the setter, so building a model always re-saves the
             // auto_login value it just read.
-            IsAutoLogin = ParamDictionary.GetString(EParams.auto_login) == "1" ? true : false;
+            IsAutoLogin = ParamDictionary.GetString(EParams.auto_login) == "1";
             // Only one pair of fields is filled from the shared username and password keys, chosen
             // by the login type; the other pair stays null.
             if (Type.Equals(LoginType.Email))

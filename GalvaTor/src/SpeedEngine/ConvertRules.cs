@@ -316,27 +316,27 @@ namespace GalvaTor.SpeedEngine
 
             if (jTokenRules["process"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem process is null"));
+                LOG.ERROR("jsonRulesItem process is null");
                 return list;
             }
             if (jTokenRules["port"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem port is null"));
+                LOG.ERROR("jsonRulesItem port is null");
                 return list;
             }
             if (jTokenRules["protocol"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem protocol is null"));
+                LOG.ERROR("jsonRulesItem protocol is null");
                 return list;
             }
             if (jTokenRules["destination_area_id"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem destination_area_id is null"));
+                LOG.ERROR("jsonRulesItem destination_area_id is null");
                 return list;
             }
             if (jTokenRules["destination_isp_id"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem destination_isp_id is null"));
+                LOG.ERROR("jsonRulesItem destination_isp_id is null");
                 return list;
             }
 
@@ -417,22 +417,22 @@ namespace GalvaTor.SpeedEngine
 
             if (jTokenRules["destination_ip_domain"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem destination_domain is null"));
+                LOG.ERROR("jsonRulesItem destination_domain is null");
                 return list;
             }
             if (jTokenRules["process"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem process is null"));
+                LOG.ERROR("jsonRulesItem process is null");
                 return list;
             }
             if (jTokenRules["port"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem port is null"));
+                LOG.ERROR("jsonRulesItem port is null");
                 return list;
             }
             if (jTokenRules["protocol"] == null)
             {
-                LOG.ERROR(string.Format("jsonRulesItem protocol is null"));
+                LOG.ERROR("jsonRulesItem protocol is null");
                 return list;
             }
 

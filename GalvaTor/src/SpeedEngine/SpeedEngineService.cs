@@ -305,7 +305,7 @@ namespace GalvaTor.SpeedEngine
                             try
                             {
                                 //每100个客户端 发送数据到托盘，避免数据量大导致UI线程阻塞
-                                List<LonlifeFD.TrafficInfo> trafficInfos = this.LonlifeFDBuffer.GetTrafficInfo((uint)100);
+                                List<LonlifeFD.TrafficInfo> trafficInfos = this.LonlifeFDBuffer.GetTrafficInfo(100);
 
                                 Messenger.Default.Send<List<LonlifeFD.TrafficInfo>>(trafficInfos, MessengerToken.PROXY_DETAIL_UPDATE);
                             }
