@@ -33,10 +33,10 @@ namespace ControlLibs {
         /// Length in milliseconds of one number's fly-through animation; the first and last numbers
         /// use half of it for the fade-in.
         /// </summary>
-        private int animationMilloseconds = 800;
-        public int AnimationMilloseconds {
-            get { return animationMilloseconds; }
-            set { animationMilloseconds = value; }
+        private int animationMilliseconds = 800;
+        public int AnimationMilliseconds {
+            get { return animationMilliseconds; }
+            set { animationMilliseconds = value; }
         }
 
         /// <summary>
@@ -124,21 +124,21 @@ namespace ControlLibs {
             // The first number only flies out, the last only flies in and settles at normal size,
             // and every middle number flies in from the right and out to the left.
             if (isFromNumber) {
-                AddOpacityAnimation(sb, tb, 1, 0, AnimationMilloseconds, 0);
-                AddTranslateAnimation(sb, tb, 0, -100, AnimationMilloseconds);
-                AddScaleXAnimation(sb, tb, 1, 3, AnimationMilloseconds);
-                AddScaleYAnimation(sb, tb, 1, 3, AnimationMilloseconds);
+                AddOpacityAnimation(sb, tb, 1, 0, AnimationMilliseconds, 0);
+                AddTranslateAnimation(sb, tb, 0, -100, AnimationMilliseconds);
+                AddScaleXAnimation(sb, tb, 1, 3, AnimationMilliseconds);
+                AddScaleYAnimation(sb, tb, 1, 3, AnimationMilliseconds);
             } else if (isToNumber) {
-                AddOpacityAnimation(sb, tb, 0, 1, AnimationMilloseconds / 2, 0);
-                AddTranslateAnimation(sb, tb, 100, 0, AnimationMilloseconds / 2);
-                AddScaleXAnimation(sb, tb, 0.5, 1, AnimationMilloseconds / 2);
-                AddScaleYAnimation(sb, tb, 0.5, 1, AnimationMilloseconds / 2);
+                AddOpacityAnimation(sb, tb, 0, 1, AnimationMilliseconds / 2, 0);
+                AddTranslateAnimation(sb, tb, 100, 0, AnimationMilliseconds / 2);
+                AddScaleXAnimation(sb, tb, 0.5, 1, AnimationMilliseconds / 2);
+                AddScaleYAnimation(sb, tb, 0.5, 1, AnimationMilliseconds / 2);
             } else {
-                AddOpacityAnimation(sb, tb, 0, 1, AnimationMilloseconds / 2, 0);
-                AddOpacityAnimation(sb, tb, 1, 0, AnimationMilloseconds / 2, AnimationMilloseconds / 2);
-                AddTranslateAnimation(sb, tb, 100, -100, AnimationMilloseconds);
-                AddScaleXAnimation(sb, tb, 0.5, 3, AnimationMilloseconds);
-                AddScaleYAnimation(sb, tb, 0.5, 3, AnimationMilloseconds);
+                AddOpacityAnimation(sb, tb, 0, 1, AnimationMilliseconds / 2, 0);
+                AddOpacityAnimation(sb, tb, 1, 0, AnimationMilliseconds / 2, AnimationMilliseconds / 2);
+                AddTranslateAnimation(sb, tb, 100, -100, AnimationMilliseconds);
+                AddScaleXAnimation(sb, tb, 0.5, 3, AnimationMilliseconds);
+                AddScaleYAnimation(sb, tb, 0.5, 3, AnimationMilliseconds);
             }
 
             // The closure keeps the isToNumber value from its own tick, so only the final number's
@@ -161,7 +161,7 @@ namespace ControlLibs {
         /// <summary>
         /// 开始动画
         /// </summary>
-        public void StartInTotalSeconds(int from, int to, int totalMilliseconds = 1800, int keyNumberCount = 10) {
+        public void StartInTotalMilliseconds(int from, int to, int totalMilliseconds = 1800, int keyNumberCount = 10) {
             // The interval leaves room for the key numbers plus two extra ticks. For example, 1800
             // / (10 + 2) gives 150 ms per tick.
             timer.Interval = TimeSpan.FromMilliseconds(totalMilliseconds / (keyNumberCount + 2));
@@ -179,7 +179,7 @@ namespace ControlLibs {
         /// 开始动画
         /// </summary>
         /// <param name="timerMilliSeconds">数字跳动的间隔时间</param>
-        public void StartInTimerSeconds(int from, int to, int timerMilliSeconds = 300, int keyNumberCount = 10) {
+        public void StartInTimerMilliseconds(int from, int to, int timerMilliSeconds = 300, int keyNumberCount = 10) {
             // Here the caller sets the tick interval directly, so the total length is about
             // keyNumberCount times timerMilliSeconds.
             timer.Interval = TimeSpan.FromMilliseconds(timerMilliSeconds);

@@ -24,7 +24,7 @@ namespace ralrizo.Views
         /// Both flags must be true before part 2 of the speeding animation starts, because the
         /// service may finish before or after part 1 of the animation ends.
         /// </summary>
-        bool isSpeedSeriveCompleted = false;
+        bool isSpeedServiceCompleted = false;
         bool isSpeedingViewPart1Completed = false;
         public SpeedView()
         {
@@ -44,7 +44,7 @@ namespace ralrizo.Views
             // animation stopped.
             OnSpeedServiceReset(string.Empty);
 
-            ((speedCompleted.RenderTransform as TranslateTransform)).Y = this.ActualHeight;
+            (speedCompleted.RenderTransform as TranslateTransform).Y = this.ActualHeight;
 
             // Registered on load and removed on unload, so the messenger holds no handlers for a
             // control that is off screen.
@@ -65,7 +65,7 @@ namespace ralrizo.Views
 
         private void OnSpeedServiceStart(String obj)
         {
-            isSpeedSeriveCompleted = false;
+            isSpeedServiceCompleted = false;
             isSpeedingViewPart1Completed = false;
 
             // The target value is picked at random in the range 50 to 69, since Random.Next
@@ -83,7 +83,7 @@ namespace ralrizo.Views
 
             speeding.StopAnimation();
 
-            isSpeedSeriveCompleted = false;
+            isSpeedServiceCompleted = false;
             isSpeedingViewPart1Completed = false;
         }
 
@@ -93,7 +93,7 @@ namespace ralrizo.Views
 
         private void OnSpeedServiceCompleted(String obj)
         {
-            isSpeedSeriveCompleted = true;
+            isSpeedServiceCompleted = true;
             DoCompleted();
         }
 
@@ -105,7 +105,7 @@ namespace ralrizo.Views
         {
             // Called from both completion paths, so part 2 starts only once, on whichever event
             // arrives second.
-            if (isSpeedingViewPart1Completed && isSpeedSeriveCompleted)
+            if (isSpeedingViewPart1Completed && isSpeedServiceCompleted)
             {
                 speeding.StartPart2();
             }

@@ -92,7 +92,7 @@ namespace ralrizo.Views
             this.slideValueChangedAnimation.Begin();
 
             // Random.Next excludes its upper bound, so this passes 5 or 6.
-            this.animationNumber.StartInTotalSeconds(
+            this.animationNumber.StartInTotalMilliseconds(
                 this.animationItem.From,
                 this.animationItem.Pause,
                 this.animationItem.Part1Milliseconds,
@@ -135,7 +135,7 @@ namespace ralrizo.Views
 
             this.slideValueChangedAnimation.Begin();
 
-            this.animationNumber.StartInTotalSeconds(
+            this.animationNumber.StartInTotalMilliseconds(
                     this.animationItem.Pause,
                     this.animationItem.To,
                     this.animationItem.Part2Milliseconds,
