@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ralrizo.Tests
 {
-    /// <summary>The rules the jobs rest on: form checks, server replies and rule conversion.</summary>
+    /// <summary>The rules that login and speed-up rest on: form checks, server replies and rule conversion.</summary>
     public class RuleTests : TestBase
     {
         [Fact]
