@@ -73,9 +73,9 @@ namespace ralrizo.Tests
                 {""id"":14,""traffic_level"":1,""process"":[""a.exe""],""port"":[""1""],""protocol"":[""UDP""],""destination_area_id"":[65535],""destination_isp_id"":[1],""exits"":[]}
             ]"));
 
-            Assert.Empty(ConvertRules.FecthDns());
-            Assert.Single(ConvertRules.FecthEntranceServerList());
-            var groups = ConvertRules.FecthFlowGroupRulesList();
+            Assert.Empty(ConvertRules.FetchDns());
+            Assert.Single(ConvertRules.FetchEntranceServerList());
+            var groups = ConvertRules.FetchFlowGroupRulesList();
 
             // No DNS group; rule 11 (no exits) and 12 (level over a byte) are dropped but keep their ids.
             Assert.Equal(new uint[] { 4, 5 }, groups.Select(group => group.FlowGroupId));

@@ -45,7 +45,7 @@ namespace GalvaTor
             catch { }
         }
 
-        public static void CONNECT(IPConnecctModel model)
+        public static void CONNECT(IPConnectModel model)
         {
             ConnectLog.Instance.Push(model);
         }

@@ -222,7 +222,7 @@ namespace GalvaTor
                     Thread.Sleep(600);
 
                     if (WebService.HaveNewWebPop(result))
-                        MsgBox.ShowUnblock(WebService.FecthWebPop(result));
+                        MsgBox.ShowUnblock(WebService.FetchWebPop(result));
                 }
                 catch { }
             }));
@@ -296,7 +296,7 @@ namespace GalvaTor
                     // and state and aborts.
                     JToken result = WebApi.RulesList(); // 请求服务器IP列表
                     if (WebService.HaveNewWebPop(result))
-                        MsgBox.ShowUnblock(WebService.FecthWebPop(result));
+                        MsgBox.ShowUnblock(WebService.FetchWebPop(result));
                 }
                 catch (Exception ex)
                 {
@@ -415,7 +415,7 @@ namespace GalvaTor
             Messenger.Default.Register<object>(this, MessengerToken.ExeExit, ExeExit);
             Messenger.Default.Register<string>(this, MessengerToken.CONTROL_CODE_101, ControlCodeWith101);
             Messenger.Default.Register<object>(this, MessengerToken.MAIN_UPDATE_PARAMS, UpdateParams);
-            Messenger.Default.Register<object>(this, MessengerToken.HEARTBEAT_TIOMEOUT_STOP_SPEED, HeartBeatTimeoutAndStopSpeed);
+            Messenger.Default.Register<object>(this, MessengerToken.HEARTBEAT_TIMEOUT_STOP_SPEED, HeartBeatTimeoutAndStopSpeed);
         }
     }
 }

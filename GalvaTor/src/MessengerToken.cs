@@ -71,7 +71,7 @@ namespace GalvaTor
         /// <summary>
         /// 第三方登录
         /// </summary>
-        public static string THIRD_PARTY_LOGION = "THIRD_PARTY_LOGION";
+        public static string THIRD_PARTY_LOGIN = "THIRD_PARTY_LOGIN";
 
         /// <summary>
         /// 101强制登出
@@ -141,6 +141,6 @@ namespace GalvaTor
         /// <summary>
         /// 心跳超时，且在加速停止加速
         /// </summary>
-        public static string HEARTBEAT_TIOMEOUT_STOP_SPEED = "HEARTBEAT_TIOMEOUT_STOP_SPEED";
+        public static string HEARTBEAT_TIMEOUT_STOP_SPEED = "HEARTBEAT_TIMEOUT_STOP_SPEED";
     }
 }

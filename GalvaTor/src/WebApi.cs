@@ -124,7 +124,7 @@ namespace GalvaTor
             JToken jToken = WebService.POST(url, WebSetting.RequestParams.SpeedEnd);
             if (WebService.HaveNewWebPop(jToken))
             {
-                MsgBox.ShowUnblock(WebService.FecthWebPop(jToken));
+                MsgBox.ShowUnblock(WebService.FetchWebPop(jToken));
             }
             return jToken;
         }

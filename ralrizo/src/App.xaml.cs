@@ -116,7 +116,7 @@ namespace ralrizo
                 }
             }));
             Messenger.Default.Register<object>(this, MessengerToken.LOGIN_VIEW_CLOSE, value => Dispatcher.Invoke(() => Shutdown()));
-            Messenger.Default.Register<ThirdPartyType>(this, MessengerToken.THIRD_PARTY_LOGION, type => Dispatcher.Invoke(() =>
+            Messenger.Default.Register<ThirdPartyType>(this, MessengerToken.THIRD_PARTY_LOGIN, type => Dispatcher.Invoke(() =>
             {
                 new ThirdPartyLoginView { Owner = loginView }.Show(type);
             }));

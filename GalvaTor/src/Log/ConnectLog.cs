@@ -78,7 +78,7 @@ namespace GalvaTor.Log
 
             // Pop returns an empty string when the queue is empty; "as" then yields null and
             // ToString throws, which MessageLoop catches.
-            IPConnecctModel connectInfo = Pop() as IPConnecctModel;
+            IPConnectModel connectInfo = Pop() as IPConnectModel;
             string text = connectInfo.ToString();
             string serverRecv = string.Empty;
 

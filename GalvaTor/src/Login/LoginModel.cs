@@ -467,7 +467,7 @@ namespace GalvaTor.Login
                             // Delayed so the message comes up after the switch to the main view
                             // from LOGIN_SUCCESS.
                             Thread.Sleep(1000);
-                            MsgBox.ShowUnblock(WebService.FecthWebPop(obj));
+                            MsgBox.ShowUnblock(WebService.FetchWebPop(obj));
                         });
                     }
                 }
@@ -534,9 +534,9 @@ namespace GalvaTor.Login
         {
             try
             {
-                Messenger.Default.Send<ThirdPartyType>(thirdPartyType, MessengerToken.THIRD_PARTY_LOGION);
+                Messenger.Default.Send<ThirdPartyType>(thirdPartyType, MessengerToken.THIRD_PARTY_LOGIN);
 
-                // The handler of THIRD_PARTY_LOGION is expected to set islogin; LOGIN_SUCCESS is
+                // The handler of THIRD_PARTY_LOGIN is expected to set islogin; LOGIN_SUCCESS is
                 // sent only when it did so.
                 if (ParamDictionary.GetString(EParams.islogin) == "1")
                 {

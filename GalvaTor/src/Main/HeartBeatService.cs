@@ -41,7 +41,7 @@ namespace GalvaTor.Main
                 #region MsgBox
                 if (WebService.HaveNewWebPop(jobj))
                 {
-                    MsgBox.ShowUnblock(WebService.FecthWebPop(jobj));
+                    MsgBox.ShowUnblock(WebService.FetchWebPop(jobj));
                 } 
                 #endregion
 
@@ -62,7 +62,7 @@ namespace GalvaTor.Main
                     }
                     else if (ExceptionTimes == Default.HeartBeat.TIMEOUT_TIMES){
                         MsgBox.ShowUnblock("请求服务器超时，请稍后重新启动加速！");
-                        Messenger.Default.Send<Object>(null, MessengerToken.HEARTBEAT_TIOMEOUT_STOP_SPEED);
+                        Messenger.Default.Send<Object>(null, MessengerToken.HEARTBEAT_TIMEOUT_STOP_SPEED);
                         ExceptionTimes = 0;
                     }
                 }

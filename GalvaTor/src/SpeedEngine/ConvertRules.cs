@@ -23,7 +23,7 @@ namespace GalvaTor.SpeedEngine
         /// destination_domain field. Throws when dns_rule is absent or is not a JSON array, so
         /// callers get an exception rather than an empty list.
         /// </summary>
-        public static List<LonlifeFD.DnsRulesItem> FecthDns()
+        public static List<LonlifeFD.DnsRulesItem> FetchDns()
         {
             List<LonlifeFD.DnsRulesItem> list = new List<LonlifeFD.DnsRulesItem>();
 
@@ -69,7 +69,7 @@ namespace GalvaTor.SpeedEngine
         /// Builds the blacklist from the blacklist parameter, then adds fixed HTTP and HTTPS block
         /// rules for the main process. Throws when blacklist is absent or is not a JSON array.
         /// </summary>
-        public static List<LonlifeFD.RulesItem> FecthBlackList()
+        public static List<LonlifeFD.RulesItem> FetchBlackList()
         {
             List<LonlifeFD.RulesItem> list = new List<LonlifeFD.RulesItem>();
 
@@ -84,11 +84,11 @@ namespace GalvaTor.SpeedEngine
                 // adds nothing.
                 if (jArrayBlackList[i]["destination_ip_domain"] != null)
                 {
-                    rulesList = FecthDomainItemList(jArrayBlackList[i]);
+                    rulesList = FetchDomainItemList(jArrayBlackList[i]);
                 }
                 else if (jArrayBlackList[i]["destination_isp_id"] != null && jArrayBlackList[i]["destination_area_id"] != null)
                 {
-                    rulesList = FecthAreaispItemList(jArrayBlackList[i]);               
+                    rulesList = FetchAreaispItemList(jArrayBlackList[i]);               
                 }
 
                 foreach (LonlifeFD.RulesItem item in rulesList)
@@ -125,13 +125,13 @@ namespace GalvaTor.SpeedEngine
         /// Returns the flow groups in driver order. The DNS whitelist group, when present, is
         /// always first with id 1. Each server rule then takes the next id from 2 upward.
         /// </summary>
-        public static List<LonlifeFD.FlowGroupRulesItem> FecthFlowGroupRulesList()
+        public static List<LonlifeFD.FlowGroupRulesItem> FetchFlowGroupRulesList()
         {
             List<LonlifeFD.FlowGroupRulesItem> list = new List<LonlifeFD.FlowGroupRulesItem>();
 
-            // Calls FecthDns again, so a missing dns_rule parameter throws out of this method as
+            // Calls FetchDns again, so a missing dns_rule parameter throws out of this method as
             // well.
-            LonlifeFD.FlowGroupRulesItem flowGroupRules = FecthDnsWhiteRules();
+            LonlifeFD.FlowGroupRulesItem flowGroupRules = FetchDnsWhiteRules();
             if (flowGroupRules != null)
                 list.Add(flowGroupRules);       //添加DNS白名单到第一个流量组
 
@@ -157,17 +157,17 @@ namespace GalvaTor.SpeedEngine
                     flowGroup.TestPingIp = "";
                     // Each group gets its own fresh copy of the entrance list, read from the
                     // parameters again.
-                    flowGroup.EntranceServerList = FecthEntranceServerList();
+                    flowGroup.EntranceServerList = FetchEntranceServerList();
 
                     #region 规则
                     List<LonlifeFD.RulesItem> RulesList = new List<LonlifeFD.RulesItem>();
                     if (jtokenRules["destination_ip_domain"] != null)
                     {
-                        RulesList = FecthDomainItemList(jtokenRules);
+                        RulesList = FetchDomainItemList(jtokenRules);
                     }
                     else if (jtokenRules["destination_isp_id"] != null && jtokenRules["destination_area_id"] != null)
                     {
-                        RulesList = FecthAreaispItemList(jtokenRules);
+                        RulesList = FetchAreaispItemList(jtokenRules);
                     }
 
                     foreach (LonlifeFD.RulesItem item in RulesList)
@@ -219,9 +219,9 @@ namespace GalvaTor.SpeedEngine
         /// step throws, the error is logged and the partly filled group is still returned with id
         /// 1.
         /// </summary>
-        private static LonlifeFD.FlowGroupRulesItem FecthDnsWhiteRules()
+        private static LonlifeFD.FlowGroupRulesItem FetchDnsWhiteRules()
         {
-            var dnsRule = FecthDns();
+            var dnsRule = FetchDns();
             if (dnsRule.Count == 0)
             {
                 return null;
@@ -239,7 +239,7 @@ namespace GalvaTor.SpeedEngine
                 flowGroup.FlowGroupOffset = 1;              //DNS规则
                 flowGroup.FlowGroupLevel = byte.Parse(ParamDictionary.GetString(EParams.dns_rule_traffic_level));
                 flowGroup.TestPingIp = "";
-                flowGroup.EntranceServerList = FecthEntranceServerList();
+                flowGroup.EntranceServerList = FetchEntranceServerList();
 
                 // dns_rule_exits must be a JSON array of objects with addr and nat. Otherwise the
                 // remaining steps are skipped.
@@ -257,7 +257,7 @@ namespace GalvaTor.SpeedEngine
                 {
                     if (jArrayDnsRule[i]["dns_server"] != null)
                     {
-                        // Unlike FecthDns, the address is not validated here. It becomes a rule
+                        // Unlike FetchDns, the address is not validated here. It becomes a rule
                         // matching any process, port and protocol to that host.
                         string ip = jArrayDnsRule[i]["dns_server"].ToString();
                         flowGroup.RulesList.Add(new LonlifeFD.RulesItem { ProcessName = "*", Host = ip, Port = "*", Protocol = "*" });
@@ -282,7 +282,7 @@ namespace GalvaTor.SpeedEngine
         /// Builds the entrance servers from the entrance parameter. Entries without ip or ports are
         /// skipped. An invalid ip makes IPAddress.Parse throw, and the whole call fails.
         /// </summary>
-        public static List<LonlifeFD.EntranceServer> FecthEntranceServerList()
+        public static List<LonlifeFD.EntranceServer> FetchEntranceServerList()
         {
             List<LonlifeFD.EntranceServer> list = new List<LonlifeFD.EntranceServer>();
 
@@ -310,7 +310,7 @@ namespace GalvaTor.SpeedEngine
         /// ISPs and the matching address ranges. For example, 2 processes, 1 port, 2 protocols and
         /// 3 matching ranges give 12 rules. A rule missing any field yields an empty list.
         /// </summary>
-        private static List<LonlifeFD.RulesItem> FecthAreaispItemList(JToken jTokenRules)
+        private static List<LonlifeFD.RulesItem> FetchAreaispItemList(JToken jTokenRules)
         {
             List<LonlifeFD.RulesItem> list = new List<LonlifeFD.RulesItem>();
 
@@ -411,7 +411,7 @@ namespace GalvaTor.SpeedEngine
         /// destinations. For example, 1 process, 2 ports, 1 protocol and 3 destinations give 6
         /// rules. A rule missing any field yields an empty list.
         /// </summary>
-        private static List<LonlifeFD.RulesItem> FecthDomainItemList(JToken jTokenRules)
+        private static List<LonlifeFD.RulesItem> FetchDomainItemList(JToken jTokenRules)
         {
             List<LonlifeFD.RulesItem> list = new List<LonlifeFD.RulesItem>();
 

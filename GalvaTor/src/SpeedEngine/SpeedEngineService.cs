@@ -158,7 +158,7 @@ namespace GalvaTor.SpeedEngine
             //新版服务器要求上传连接日志
             if (ParamDictionary.GetString(EParams.enable_access_log) == "1")
             {
-                List<LonlifeFD.EntranceServer> list = ConvertRules.FecthEntranceServerList();
+                List<LonlifeFD.EntranceServer> list = ConvertRules.FetchEntranceServerList();
                 if (list.Count > 0)
                 {
                     // A random entrance server is chosen, which spreads the connection-log uploads
@@ -173,11 +173,11 @@ namespace GalvaTor.SpeedEngine
 
             LOG.DEBUG("使用串流模式");
 
-            // Each Fecth call can throw when its parameter is missing, and that exception reaches
+            // Each Fetch call can throw when its parameter is missing, and that exception reaches
             // the caller of Start.
-            this.LonlifeFDBuffer.Start(ConvertRules.FecthDns(),
-                ConvertRules.FecthBlackList(),
-                ConvertRules.FecthFlowGroupRulesList(),
+            this.LonlifeFDBuffer.Start(ConvertRules.FetchDns(),
+                ConvertRules.FetchBlackList(),
+                ConvertRules.FetchFlowGroupRulesList(),
                 2, Default.Model.Wireshark);
         }
 
@@ -217,7 +217,7 @@ namespace GalvaTor.SpeedEngine
                                 try
                                 {
                                     JToken jtoken = JToken.Parse(logItem.Content);
-                                    Log.IPConnecctModel ipConnectModel = new Log.IPConnecctModel();
+                                    Log.IPConnectModel ipConnectModel = new Log.IPConnectModel();
                                     ipConnectModel.time = DateTime.Now;
                                     ipConnectModel.uid = this.uid;
                                     ipConnectModel.flow_id = this.flow_id;

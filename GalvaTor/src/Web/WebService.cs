@@ -195,7 +195,7 @@ namespace GalvaTor.Web
                 //有信息弹出
                 if (WebService.HaveNewWebPop(jToken))
                 {
-                    throw new WebMessageBoxException(WebService.FecthWebPop(jToken));
+                    throw new WebMessageBoxException(WebService.FetchWebPop(jToken));
                 }
                 if (jToken["data"]["pop"] != null && jToken["data"].Value<int>("pop") == 1 && jToken["data"]["pop_content"] != null)
                 {
@@ -329,7 +329,7 @@ namespace GalvaTor.Web
         /// </summary>
         /// <param name="jToken"></param>
         /// <returns></returns>
-        public static MessageBox.MsgBoxModel FecthWebPop(JToken jToken)
+        public static MessageBox.MsgBoxModel FetchWebPop(JToken jToken)
         {
             if (!HaveNewWebPop(jToken))
             {

@@ -2,7 +2,7 @@ using System;
 
 namespace GalvaTor.Log
 {
-    public class IPConnecctModel
+    public class IPConnectModel
     {
         public DateTime time { get; set; }
 
