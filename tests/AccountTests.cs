@@ -15,7 +15,8 @@ using Xunit;
 
 namespace ralrizo.Tests
 {
-    /// <summary>Startup, login, heartbeat and error reports, through the client's own classes against the server stand-in.</summary>
+    /// <summary>Startup, login, third-party login, heartbeat and error reports, through the client's own
+    /// classes against the server stand-in.</summary>
     public class AccountTests : TestBase
     {
         [Fact]
